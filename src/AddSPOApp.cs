@@ -1,0 +1,48 @@
+using Microsoft.SharePoint.Client;
+using System;
+using System.Management.Automation;
+
+namespace SharePointOnlineCmdlets
+{
+    [Cmdlet(VerbsCommon.Add, "SPOApp")]
+    public class AddSPOApp : PSCmdlet
+    {
+        [ValidateNotNullOrEmpty]
+        [Parameter(ValueFromPipeline = true)]
+        public ClientContext Context { get; set; }
+
+        [ValidateNotNullOrEmpty]
+        [Parameter]
+        public string AppCatalogUrl { get; set; }
+
+        [Parameter]
+        [ValidateNotNullOrEmpty]
+        public string FilePath { get; set; }
+        
+        protected override void ProcessRecord()
+        {
+            Context.Load(Context.Site, i => i.ServerRelativeUrl);
+            Context.ExecuteQuery();
+
+            string hostUrl = (Context.Site.ServerRelativeUrl == "/" ? Context.Url : Context.Url.Replace(Context.Site.ServerRelativeUrl, ""));
+
+            // AppCatalogUrl is appended to the host root, so it must be server-relative with a
+            // leading slash.
+            ClientContext ctx = new ClientContext(hostUrl + AppCatalogUrl);
+            ctx.Credentials = Context.Credentials;
+            // One hour (3,600,000 ms), to allow large uploads.
+            ctx.RequestTimeout = 3600000;
+
+            Folder subFolder = ctx.Site.RootWeb.GetFolderByServerRelativeUrl("AppCatalog");
+            ctx.Load(subFolder);
+            ctx.ExecuteQuery();
+
+            String dest = subFolder.ServerRelativeUrl + "/" + System.IO.Path.GetFileName(FilePath);
+            using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open))
+            {
+                // Overwrites any file of the same name, which is taken from FilePath.
+                File.SaveBinaryDirect(ctx, dest, fs, true);
+            }
+        }
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Management.Automation;
+using Microsoft.SharePoint.Client;
+using Microsoft.SharePoint.Client.Publishing;
+
+namespace SharePointOnlineCmdlets
+{
+    [Cmdlet(VerbsCommon.Remove, "SPOListCTs")]
+    public class RemoveAllCTFromList : Cmdlet
+    {
+        [ValidateNotNullOrEmpty]
+        [Parameter(Position = 0)]
+        public Web Parent { get; set; }
+        [ValidateNotNullOrEmpty]
+        [Parameter(Position = 1)]
+        public String Title { get; set; }
+        [ValidateNotNullOrEmpty]
+        [Parameter(Position = 2)]
+        public String ContentType { get; set; }
+
+        protected override void ProcessRecord()
+        {
+            // Parent must already belong to a loaded context, because every query below goes
+            // through it.
+            ClientRuntimeContext Context = Parent.Context;
+            ListCollection mLists = Parent.Lists;
+            Context.Load(mLists);
+                        
+            Context.ExecuteQuery();
+
+            List lst = mLists.GetByTitle(Title);
+            if (lst == null)
+            {
+                throw new Exception("No list with the name of " + Title + " was found!");
+            }
+
+            Context.Load(lst);
+            Context.ExecuteQuery();
+            // Checked before anything is deleted, so a failure here leaves the list unchanged.
+            if (!lst.ContentTypesEnabled)
+            {
+                throw new Exception("Content Types are not enabled on this list");
+            }
+
+            // ContentType may list several names separated by semicolons, e.g. "Item;Document"
+            // removes both.
+            String[] cts = ContentType.Split(';');
+            ContentTypeCollection mCTs = lst.ContentTypes;
+            Context.Load(mCTs);
+            Context.ExecuteQuery();
+            ContentType mCT = null;
+            foreach (String ct in cts)
+            {
+                // Names must match exactly, since == is an ordinal, case-sensitive comparison.
+                mCT = mCTs.Where(x => x.Name == ct).SingleOrDefault();
+                mCT.DeleteObject();
+            }
+            // The queued deletions and the list update are committed together in one ExecuteQuery.
+            lst.Update();
+            Context.ExecuteQuery();
+            this.WriteObject("Content Types removed from " + Title);
+
+            base.ProcessRecord();
+        }
+    }
+
+    [Cmdlet(VerbsCommon.Add, "SPDesignPackage")]
+    public class AddSPDesignPackage : Cmdlet
+    {
+        [ValidateNotNullOrEmpty]
+        [Parameter(Position = 0)]
+        public Web Parent { get; set; }
+        [ValidateNotNullOrEmpty]
+        [Parameter(Position = 1)]
+        public String FileName { get; set; }
+        [ValidateNotNullOrEmpty]
+        [Parameter(Position = 2)]
+        public String PackageName { get; set; }
+
+        protected override void ProcessRecord()
+        {
+
+            ClientRuntimeContext Context = Parent.Context;
+            // Parent must come from a ClientContext, because the cast throws for any other runtime
+            // context.
+            ClientContext ctx = (ClientContext)Context;
+            Site mSite = ctx.Site;
+
+            // This is the site's solutions gallery. Only its Files are loaded, which is enough to
+            // find the package by name.
+            Folder mLib = Parent.GetFolderByServerRelativeUrl("_catalogs/solutions");
+
+            ctx.Load(mLib, x => x.Files);
+            ctx.ExecuteQuery();
+
+            FileCollection mFiles = mLib.Files;
+
+            // FileName must equal the gallery file name exactly.
+            File mFile = mFiles.Where(x => x.Name == FileName).SingleOrDefault();
+            ctx.Load(mFile);
+            ctx.ExecuteQuery();
+
+            String mFilePath = mFile.ServerRelativeUrl;
+
+            DesignPackageInfo info = new DesignPackageInfo();
+
+            info.PackageName = PackageName;
+
+            Console.WriteLine("Installing Design Package...");
+            // Each step is executed separately, so Apply only runs once the install has completed
+            // on the server.
+            DesignPackage.Install(Context, mSite, info, mFilePath);
+            Context.ExecuteQuery();
+            Console.WriteLine("Applying Design Package...");
+            DesignPackage.Apply(Context, mSite, info);
+            Context.ExecuteQuery();
+            Console.WriteLine("Design Package Installed!");
+            // The same info object is used for Install and Apply, and it is written to the
+            // pipeline.
+            this.WriteObject(info);
+
+            base.ProcessRecord();
+        }
+    }
+
+
+
+}
