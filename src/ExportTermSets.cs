@@ -88,7 +88,7 @@ namespace SharePointOnlineCmdlets
 
                     if (!System.IO.Directory.Exists(groupDirectory))
                         System.IO.Directory.CreateDirectory(groupDirectory);
-                    File.WriteAllText(filePath, topTerms);
+                    System.IO.File.WriteAllText(filePath, topTerms);
                 }
             }
             
