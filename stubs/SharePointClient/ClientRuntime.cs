@@ -315,8 +315,9 @@ namespace Microsoft.SharePoint.Client
                 r = r ?? new Retrieval();
                 r.Add(e);
             }
+            var load = new JsonObject { ["q"] = "load", ["path"] = clientObject.Path.ToJson(this), ["r"] = r?.ToJson() };
             loads.Add((clientObject, actions.Count));
-            actions.Add(new JsonObject { ["q"] = "load", ["path"] = clientObject.Path.ToJson(this), ["r"] = r?.ToJson() });
+            actions.Add(load);
         }
 
         internal void Queue(string kind, ClientObject target, string name, object[] args)
