@@ -15,6 +15,8 @@ namespace SharePointOnlineCmdlets
         protected override void ProcessRecord()
         {
             RecurseAndDeleteNodes(this.Collection);
+            // Sends the deletes queued after the last recursive load.
+            Collection.Context.ExecuteQuery();
         }
 
         public void RecurseAndDeleteNodes(NavigationNodeCollection nodes)
