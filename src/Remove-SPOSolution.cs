@@ -33,7 +33,7 @@ namespace SharePointOnlineCmdlets
     }
 
     /// <summary>
-    /// Declares only the piped site and has no ProcessRecord of its own.
+    /// Writes the files of the piped site's solution gallery as one collection.
     /// </summary>
     [Cmdlet(VerbsCommon.Get, "SPOSolutions")]
     public class GetSPOSolutions : Cmdlet
@@ -41,5 +41,13 @@ namespace SharePointOnlineCmdlets
 
         [Parameter(Mandatory = true, ValueFromPipeline = true)]
         public Site Site { get; set; }
+
+        protected override void ProcessRecord()
+        {
+            var gallery = Site.RootWeb.GetFolderByServerRelativeUrl(Site.ServerRelativeUrl.TrimEnd(new char[] { '/' }) + "/_catalogs/solutions");
+            Site.Context.Load(gallery.Files);
+            Site.Context.ExecuteQuery();
+            base.WriteObject(gallery.Files);
+        }
     }
 }
