@@ -11,7 +11,6 @@ namespace Microsoft.SharePoint.Client
     {
         public Site(ClientRuntimeContext context, ObjectPath objectPath) : base(context, objectPath) { }
         public string ServerRelativeUrl { get { return Get<string>(); } }
-        public string Url { get { return Get<string>(); } }
         public User Owner { get { return Child<User>(); } }
         public Web RootWeb { get { return Child<Web>(); } }
         public FeatureCollection Features { get { return Child<FeatureCollection>(); } }
@@ -117,7 +116,6 @@ namespace Microsoft.SharePoint.Client
     public class View : ClientObject
     {
         public View(ClientRuntimeContext context, ObjectPath objectPath) : base(context, objectPath) { }
-        public string Title { get { return Get<string>(); } }
     }
 
     public class ViewCollection : ClientObjectCollection<View>
@@ -162,7 +160,6 @@ namespace Microsoft.SharePoint.Client
     {
         public Field(ClientRuntimeContext context, ObjectPath objectPath) : base(context, objectPath) { }
         public Guid Id { get { return Get<Guid>(); } }
-        public string Title { get { return Get<string>(); } }
         public void UpdateAndPushChanges(bool pushChangesToLists) { Invoke(new object[] { pushChangesToLists }); }
     }
 
