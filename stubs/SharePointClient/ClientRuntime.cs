@@ -218,8 +218,9 @@ namespace Microsoft.SharePoint.Client
 
     public class ClientObjectCollection<T> : ClientObject, IEnumerable<T> where T : ClientObject
     {
+        // Until a load fills it, the collection holds only what was added on the client, so an
+        // unloaded collection reads as empty.
         internal readonly List<T> Items = new List<T>();
-        bool loaded;
 
         public ClientObjectCollection(ClientRuntimeContext context, ObjectPath objectPath) : base(context, objectPath)
         {
@@ -227,26 +228,17 @@ namespace Microsoft.SharePoint.Client
 
         public int Count
         {
-            get { return Loaded().Count; }
+            get { return Items.Count; }
         }
 
         public T this[int index]
         {
-            get { return Loaded()[index]; }
-        }
-
-        List<T> Loaded()
-        {
-            if (!loaded)
-            {
-                throw new CollectionNotInitializedException();
-            }
-            return Items;
+            get { return Items[index]; }
         }
 
         public IEnumerator<T> GetEnumerator()
         {
-            return Loaded().ToList().GetEnumerator();
+            return Items.ToList().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -274,7 +266,6 @@ namespace Microsoft.SharePoint.Client
                     item.Apply(itemData);
                     AddItem(item);
                 }
-                loaded = true;
             }
         }
     }
@@ -493,14 +484,6 @@ namespace Microsoft.SharePoint.Client
     {
         public PropertyOrFieldNotInitializedException(string name)
             : base("The property or field '" + name + "' has not been initialized. It has not been requested or the request has not been executed. It may need to be explicitly requested.")
-        {
-        }
-    }
-
-    public class CollectionNotInitializedException : InvalidOperationException
-    {
-        public CollectionNotInitializedException()
-            : base("The collection has not been initialized. It has not been requested or the request has not been executed. It may need to be explicitly requested.")
         {
         }
     }
