@@ -272,10 +272,9 @@ namespace SharePointOnline
                     node["WebTemplate"] = arg;
                     return true;
                 case "ApplyTheme":
-                    var files = tenant.Child(tenant.SiteOf(node), "Files", true).Items;
                     foreach (var url in a.Take(3).Where(u => u != null).Select(u => (string)u))
                     {
-                        if (!files.Any(f => Tenant.Same(f["ServerRelativeUrl"], url)))
+                        if (tenant.File(tenant.SiteOf(node), url) == null)
                         {
                             throw new SpoException("File Not Found: " + url);
                         }
@@ -295,16 +294,16 @@ namespace SharePointOnline
                     return true;
                 case "DesignPackage.Install":
                     var site = Arg(a[0]);
-                    if (!tenant.Child(site, "Files", true).Items.Any(f => Tenant.Same(f["ServerRelativeUrl"], (string)a[2])))
+                    if (tenant.File(site, (string)a[2]) == null)
                     {
                         throw new SpoException("File Not Found.");
                     }
                     tenant.AddItem(tenant.Child(site, "DesignPackages", true), new JsonObject { ["PackageName"] = a[1]["PackageName"]?.DeepClone(), ["FileUrl"] = a[2].DeepClone() });
                     return true;
                 case "DesignPackage.Apply":
-                    var packages = Arg(a[0]);
-                    var package = tenant.Child(packages, "DesignPackages", true).Items.LastOrDefault(p => p["PackageName"] == (string)a[1]["PackageName"]) ?? throw new SpoException("The design package is not installed.");
-                    packages["AppliedDesignPackage"] = package["PackageName"];
+                    var designSite = Arg(a[0]);
+                    var package = tenant.Child(designSite, "DesignPackages", true).Items.LastOrDefault(p => p["PackageName"] == (string)a[1]["PackageName"]) ?? throw new SpoException("The design package is not installed.");
+                    designSite["AppliedDesignPackage"] = package["PackageName"];
                     return true;
             }
             return false;

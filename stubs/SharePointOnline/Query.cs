@@ -153,7 +153,7 @@ namespace SharePointOnline
                 case "GetByInternalNameOrTitle":
                     return Single(node, n => Tenant.Same(n["InternalName"], arg) || Tenant.Same(n["Title"], arg), "Column '" + arg + "' does not exist. It may have been deleted by another user.");
                 case "GetFileByServerRelativeUrl":
-                    return Single(tenant.Child(tenant.SiteOf(node), "Files", true), f => Tenant.Same(f["ServerRelativeUrl"], arg), "File Not Found.");
+                    return tenant.File(tenant.SiteOf(node), arg) ?? throw new SpoException("File Not Found.");
                 case "EnsureUser":
                     return EnsureUser(node, arg);
             }

@@ -88,8 +88,7 @@ namespace SharePointOnline
                 {
                     return Page(tenant, site, web, path, request, form);
                 }
-                var files = tenant.Child(site, "Files", true);
-                var file = files.Items.FirstOrDefault(f => Tenant.Same(f["ServerRelativeUrl"], path));
+                var file = tenant.File(site, path);
                 if (request.Method == "GET")
                 {
                     return file == null ? Text(404, "File Not Found.") : (200, "application/octet-stream", Convert.FromBase64String(file["Content"]));

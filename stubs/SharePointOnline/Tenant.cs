@@ -157,6 +157,12 @@ namespace SharePointOnline
             }
         }
 
+        // The site's file at a server-relative URL, matched without regard to case; null if none.
+        public Node File(Node site, string url)
+        {
+            return Child(site, "Files", true).Items.FirstOrDefault(f => Same(f["ServerRelativeUrl"], url));
+        }
+
         public void PrepareFile(Node file)
         {
             file["Name"] = file["ServerRelativeUrl"].Split('/').Last();
