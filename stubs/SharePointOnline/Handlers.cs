@@ -17,7 +17,8 @@ namespace SharePointOnline
                 case "Add":
                     return Add(node, a);
                 case "AddItem":
-                    return tenant.AddItem(tenant.Child(node, "Items", true), new JsonObject());
+                    // The new item joins the list only when its Update is sent, as in SharePoint.
+                    return tenant.Load("Items", new JsonObject(), tenant.Child(node, "Items", true));
                 case "AddExistingContentType":
                     var type = Arg(a[0]);
                     return tenant.AddItem(node, new JsonObject { ["Id"] = type["Id"], ["Name"] = type["Name"] });

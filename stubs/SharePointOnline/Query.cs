@@ -172,6 +172,9 @@ namespace SharePointOnline
         {
             switch (name)
             {
+                case "Update" when node.Parent?.Items?.Contains(node) == false:
+                    node.Parent.Items.Add(node);
+                    break;
                 case "Update":
                     break;
                 case "DeleteObject" when IsWeb(node) && tenant.Child(node, "Webs", true).Items.Count > 0:

@@ -57,7 +57,8 @@ namespace SharePointOnlineCmdlets.Tests
         {
             var csv = Path.GetTempFileName();
             File.WriteAllText(csv, "Title,Body\nOne,a;b\nTwo,c\nThree\nFour,d");
-            Assert.Contains("outside the bounds", Fails("$ctx.Web | Import-SPOListItemsFromCSV -List Announcements -File '" + csv + "'"));
+            // The short row's item, never updated, must not be saved by the context's next request.
+            Assert.Contains("outside the bounds", Run("try { $ctx.Web | Import-SPOListItemsFromCSV -List Announcements -File '" + csv + "' } catch { $_ }; $ctx.ExecuteQuery()"));
             var items = Site(0)["RootWeb"]["Lists"][1]["Items"].AsArray();
             Assert.Equal("One:a\nb,Two:c", string.Join(",", items.Select(i => i["Title"] + ":" + i["Body"])));
         }

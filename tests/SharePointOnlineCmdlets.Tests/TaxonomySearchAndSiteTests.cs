@@ -24,8 +24,8 @@ namespace SharePointOnlineCmdlets.Tests
         [Fact]
         public void ExportSPOMMSExportsThroughTheContext()
         {
-            Run("Export-SPOMMS -Context $ctx -Directory '" + folder + "'");
-            Assert.Equal(Departments, File.ReadAllText(folder + "/Corporate/Departments.csv"));
+            Run("Export-SPOMMS -Context $ctx -Directory '" + folder + "/out'");
+            Assert.Equal(Departments, File.ReadAllText(folder + "/out/Corporate/Departments.csv"));
         }
 
         [Fact]
