@@ -24,24 +24,27 @@ namespace SharePointOnlineCmdlets
             Context.Load(Context.Site, i => i.ServerRelativeUrl);
             Context.ExecuteQuery();
 
-            string hostUrl = (Context.Site.ServerRelativeUrl == "/" ? Context.Url : Context.Url.Replace(Context.Site.ServerRelativeUrl, ""));
+            // Scheme, host and port alone, whichever site or web the context was opened on.
+            string hostUrl = new Uri(Context.Url).GetLeftPart(UriPartial.Authority);
 
             // AppCatalogUrl is appended to the host root, so it must be server-relative with a
             // leading slash.
-            ClientContext ctx = new ClientContext(hostUrl + AppCatalogUrl);
-            ctx.Credentials = Context.Credentials;
-            // One hour (3,600,000 ms), to allow large uploads.
-            ctx.RequestTimeout = 3600000;
-
-            Folder subFolder = ctx.Site.RootWeb.GetFolderByServerRelativeUrl("AppCatalog");
-            ctx.Load(subFolder);
-            ctx.ExecuteQuery();
-
-            String dest = subFolder.ServerRelativeUrl + "/" + System.IO.Path.GetFileName(FilePath);
-            using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open))
+            using (ClientContext ctx = new ClientContext(hostUrl + AppCatalogUrl))
             {
-                // Overwrites any file of the same name, which is taken from FilePath.
-                File.SaveBinaryDirect(ctx, dest, fs, true);
+                ctx.Credentials = Context.Credentials;
+                // One hour (3,600,000 ms), to allow large uploads.
+                ctx.RequestTimeout = 3600000;
+
+                Folder subFolder = ctx.Site.RootWeb.GetFolderByServerRelativeUrl("AppCatalog");
+                ctx.Load(subFolder);
+                ctx.ExecuteQuery();
+
+                String dest = subFolder.ServerRelativeUrl + "/" + System.IO.Path.GetFileName(FilePath);
+                using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open))
+                {
+                    // Overwrites any file of the same name, which is taken from FilePath.
+                    File.SaveBinaryDirect(ctx, dest, fs, true);
+                }
             }
         }
     }

@@ -28,6 +28,10 @@ namespace SharePointOnlineCmdlets
 
             // Group titles are compared case-insensitively, and the first match wins.
             Group group = Web.SiteGroups.FirstOrDefault(g => g.Title.ToLowerInvariant() == GroupName.ToLowerInvariant());
+            if (group == null)
+            {
+                throw new Exception("No site group with the name of " + GroupName + " was found!");
+            }
 
             Web.Context.Load(user);
             Web.Context.ExecuteQuery();

@@ -36,21 +36,22 @@ namespace SharePointOnlineCmdlets
                 foreach (Microsoft.SharePoint.Client.Taxonomy.TermSet termSet in group.TermSets)
                 {
                     String mStr = mShe + "\n";
-                    // GetAllTerms returns terms from every level of the set.
-                    Microsoft.SharePoint.Client.Taxonomy.TermCollection termc = termSet.GetAllTerms();
+                    // Only the top-level terms; ExportTerm writes the levels below each one.
+                    Microsoft.SharePoint.Client.Taxonomy.TermCollection termc = termSet.Terms;
                     ctx.Load(termc);
                     ctx.ExecuteQuery();
 
                     foreach (Microsoft.SharePoint.Client.Taxonomy.Term term in termc)
                     {
                         // Each term row repeats the set's name, description and tagging flag, then
-                        // puts the term name in Level 1 and leaves the other level columns empty.
-                        mStr += string.Format("{0},{1},,{2},{3},{4},,,,,,,", termSet.Name, termSet.Description, termSet.IsAvailableForTagging, term.Description, term.Name) + "\n"; ;
+                        // puts the term name in Level 1 and leaves the other level columns empty. A
+                        // value holding a comma, quote or line break is quoted.
+                        mStr += string.Format("{0},{1},,{2},{3},{4},,,,,,,", SPHelpers.CsvValue(termSet.Name), SPHelpers.CsvValue(termSet.Description), termSet.IsAvailableForTagging, SPHelpers.CsvValue(term.Description), SPHelpers.CsvValue(term.Name)) + "\n"; ;
                         ctx.Load(term.Terms);
                         ctx.ExecuteQuery();
                         foreach (var subTerm in term.Terms)
                         {
-                            ExportTerm(ref mStr, subTerm, string.Format("{0}", term.Name), ref ctx);
+                            ExportTerm(ref mStr, subTerm, SPHelpers.CsvValue(term.Name), ref ctx);
                         }
 
                     }
@@ -78,10 +79,10 @@ namespace SharePointOnlineCmdlets
         /// </summary>
         public void ExportTerm(ref string data, Microsoft.SharePoint.Client.Taxonomy.Term subTerm, string heritage, ref ClientContext ctx)
         {
-            heritage = heritage + "," + string.Format("{0}", subTerm.Name);
+            heritage = heritage + "," + SPHelpers.CsvValue(subTerm.Name);
             // Rows for deeper terms leave the set columns blank and fill the level columns from
             // the path, e.g. heritage "A" and term "B" give "A,B" in Level 1 and Level 2.
-            data += string.Format(",,,{0},{1},{2}", subTerm.IsAvailableForTagging, subTerm.Description, heritage) + "\n";
+            data += string.Format(",,,{0},{1},{2}", subTerm.IsAvailableForTagging, SPHelpers.CsvValue(subTerm.Description), heritage) + "\n";
        
             ctx.Load(subTerm.Terms);
             ctx.ExecuteQuery();

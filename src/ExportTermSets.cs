@@ -48,22 +48,23 @@ namespace SharePointOnlineCmdlets
                 {
                     // Each file starts with the header row; one row follows per term.
                     string topTerms = backup + "\n";
-                    TermCollection terms = termSet.GetAllTerms();
+                    // Only the top-level terms; ExportTerm writes the levels below each one.
+                    TermCollection terms = termSet.Terms;
                     ctx.Load(terms);
                     ctx.ExecuteQuery();
 
 
                     foreach (Term term in terms)
                     {
-                        // A term from GetAllTerms gets a row with the set name, set description,
-                        // an empty LCID, tagging flag, term description, and its name under Level
-                        // 1.
+                        // A top-level term gets a row with the set name, set description, an
+                        // empty LCID, tagging flag, term description, and its name under Level 1.
+                        // A value holding a comma, quote or line break is quoted.
                         topTerms += String.Format("{0},{1},,{2},{3},{4},,,,,,,",
-                                                    termSet.Name,
-                                                    termSet.Description,
+                                                    SPHelpers.CsvValue(termSet.Name),
+                                                    SPHelpers.CsvValue(termSet.Description),
                                                     termSet.IsAvailableForTagging,
-                                                    term.Description,
-                                                    term.Name) + "\n";
+                                                    SPHelpers.CsvValue(term.Description),
+                                                    SPHelpers.CsvValue(term.Name)) + "\n";
 
                         ctx.Load(term.Terms);
                         // Each term's children need a separate round trip; a deep or wide set
@@ -72,7 +73,7 @@ namespace SharePointOnlineCmdlets
 
                         foreach (Term subTerm in term.Terms)
                         {
-                            ExportTerm(ref topTerms, subTerm, String.Format("{0}", term.Name), ref ctx);
+                            ExportTerm(ref topTerms, subTerm, SPHelpers.CsvValue(term.Name), ref ctx);
                         }
                     }
 
@@ -115,12 +116,12 @@ namespace SharePointOnlineCmdlets
         /// </summary>
         public void ExportTerm(ref string data, Term subTerm, string heritage, ref ClientContext ctx)
         {
-            heritage = heritage + ","+String.Format("{0}", subTerm.Name);
+            heritage = heritage + ","+SPHelpers.CsvValue(subTerm.Name);
             // Three empty leading columns, then tagging flag, description, and the path starting
             // in the Level 1 column.
             data += String.Format(",,,{0},{1},{2}",
                                                 subTerm.IsAvailableForTagging,
-                                                subTerm.Description,
+                                                SPHelpers.CsvValue(subTerm.Description),
                                                 heritage) + "\n";
                         
             ctx.Load(subTerm.Terms);

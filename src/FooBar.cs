@@ -55,6 +55,10 @@ namespace SharePointOnlineCmdlets
             {
                 // Names must match exactly, since == is an ordinal, case-sensitive comparison.
                 mCT = mCTs.Where(x => x.Name == ct).SingleOrDefault();
+                if (mCT == null)
+                {
+                    throw new Exception("No content type with the name of " + ct + " was found on " + Title + "!");
+                }
                 mCT.DeleteObject();
             }
             // The queued deletions and the list update are committed together in one ExecuteQuery.
@@ -99,6 +103,10 @@ namespace SharePointOnlineCmdlets
 
             // FileName must equal the gallery file name exactly.
             File mFile = mFiles.Where(x => x.Name == FileName).SingleOrDefault();
+            if (mFile == null)
+            {
+                throw new Exception("No solution with the name of " + FileName + " was found!");
+            }
             ctx.Load(mFile);
             ctx.ExecuteQuery();
 

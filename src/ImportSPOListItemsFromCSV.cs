@@ -19,7 +19,7 @@ namespace SharePointOnlineCmdlets
         protected override void ProcessRecord()
         {
             var ctx = (ClientContext)((ClientObject)Web).Context;
-            var list = ctx.Web.Lists.GetByTitle(List);
+            var list = Web.Lists.GetByTitle(List);
             ctx.Load(list);
             ctx.ExecuteQuery();
             var lines = System.IO.File.ReadAllLines(File);

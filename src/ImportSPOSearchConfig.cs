@@ -22,9 +22,12 @@ namespace SharePointOnlineCmdlets
         protected override void ProcessRecord()
         {
             SearchObjectLevel level = SearchObjectLevel.SPSiteSubscription;
-            // Scope is matched case-insensitively to a SearchObjectLevel name. A failed parse
-            // overwrites level with the enum's zero value.
-            Enum.TryParse(Scope, true, out level);
+            // Scope is matched case-insensitively to a SearchObjectLevel name. A scope that matches
+            // none stops the import, so nothing is imported at another level.
+            if (!Enum.TryParse(Scope, true, out level))
+            {
+                throw new Exception("Scope must be one of " + String.Join(", ", Enum.GetNames(typeof(SearchObjectLevel))) + ".");
+            }
 
             SearchConfigurationPortability portability = new SearchConfigurationPortability(Context);
             SearchObjectOwner owner = new SearchObjectOwner(Context, level);

@@ -33,7 +33,8 @@ namespace SharePointOnlineCmdlets
             Context.Load(Context.Site, i => i.ServerRelativeUrl);
             Context.ExecuteQuery();
 
-            string hostUrl = (Context.Site.ServerRelativeUrl == "/" ? Context.Url : Context.Url.Replace(Context.Site.ServerRelativeUrl, ""));
+            // Scheme, host and port alone, whichever site or web the context was opened on.
+            string hostUrl = new Uri(Context.Url).GetLeftPart(UriPartial.Authority);
             Uri webUri = new Uri(hostUrl);
 
             //Retrieve Authentication Realm

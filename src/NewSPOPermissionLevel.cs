@@ -24,8 +24,8 @@ namespace SharePointOnlineCmdlets
         {
             BasePermissions permissions = new BasePermissions();
             // Permissions is a semicolon-separated list of PermissionKind names, e.g.
-            // "ViewListItems;OpenItems", and case is significant.
-            string[] parts = Permissions.Split(new Char[] { ';' });
+            // "ViewListItems;OpenItems", and case is significant. Without it the level has none.
+            string[] parts = Permissions?.Split(new Char[] { ';' }) ?? new string[0];
             foreach (string part in parts)
             {
                 PermissionKind kind = PermissionKind.EmptyMask;

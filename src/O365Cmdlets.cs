@@ -54,20 +54,29 @@ namespace SharePointOnlineCmdlets
             // fields are loaded and changed.
             f.CheckOut();
             ctx.ExecuteQuery();
-            ctx.Load(f.ListItemAllFields);
-            ctx.ExecuteQuery();
-            // Read before the assignment so the check-in comment can show the previous value; a
-            // null old value reads as empty text there.
-            var oldValue = f.ListItemAllFields[FieldName];
-            f.ListItemAllFields[FieldName] = FieldValue;
-            f.ListItemAllFields.Update();
-            var time = DateTime.Now.ToString();
+            try
+            {
+                ctx.Load(f.ListItemAllFields);
+                ctx.ExecuteQuery();
+                // Read before the assignment so the check-in comment can show the previous value; a
+                // null old value reads as empty text there.
+                var oldValue = f.ListItemAllFields[FieldName];
+                f.ListItemAllFields[FieldName] = FieldValue;
+                f.ListItemAllFields.Update();
+                var time = DateTime.Now.ToString();
             
             
-            // The check-in is queued with the field update, so one ExecuteQuery sends both. If
-            // that call fails, the file may stay checked out by this user.
-            f.CheckIn("updated" + FieldName + " from " + oldValue + " to " + FieldValue + " on " + time, CheckinType.MajorCheckIn);
-            ctx.ExecuteQuery();
+                // The check-in is queued with the field update, so one ExecuteQuery sends both.
+                f.CheckIn("updated" + FieldName + " from " + oldValue + " to " + FieldValue + " on " + time, CheckinType.MajorCheckIn);
+                ctx.ExecuteQuery();
+            }
+            catch
+            {
+                // A misspelled field or a refused value must not leave the file checked out.
+                f.UndoCheckOut();
+                ctx.ExecuteQuery();
+                throw;
+            }
             base.ProcessRecord();
         }
     }

@@ -9,7 +9,7 @@ namespace SharePointOnlineCmdlets
     [Cmdlet(VerbsCommon.Remove, "AllSPOWebs")]
     public class RemoveAllSPOWebs : PSCmdlet
     {
-        [Parameter(Position = 0)]
+        [Parameter(Mandatory = true, Position = 0)]
         [ValidateNotNullOrEmpty]
         public ClientContext Context { get; set; }
 
@@ -23,13 +23,22 @@ namespace SharePointOnlineCmdlets
             // collection while it is being enumerated.
             List<Web> mWebs = webs.ToList<Web>();
 
+            // The sub-sites of each web are added after it, and the list is then reversed, because
+            // the server refuses to delete a web that still has sub-sites.
+            for (int i = 0; i < mWebs.Count; i++)
+            {
+                Context.Load(mWebs[i].Webs);
+                Context.ExecuteQuery();
+                mWebs.AddRange(mWebs[i].Webs);
+            }
+            mWebs.Reverse();
+
             foreach (Web mWeb in mWebs)
             {
                 mWeb.DeleteObject();
             }
 
-            // All deletions queued above are sent in this single round trip. Only direct children
-            // of the root web are loaded.
+            // All deletions queued above are sent in this single round trip.
             Context.ExecuteQuery();
         }
     }

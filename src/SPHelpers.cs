@@ -82,6 +82,10 @@ namespace SharePointOnlineCmdlets
             }
             // get the post back from the link matching the action
             HtmlNode node = doc.DocumentNode.SelectNodes("//td/a").FirstOrDefault(n => n.InnerText == action);
+            if (node == null)
+            {
+                throw new Exception("The solution page offers no " + action + " link.");
+            }
             // The href wraps the control id as javascript:__doPostBack(&#39;id&#39;,&#39;&#39;).
             // Stripping the wrapper leaves the id, which is posted as __EVENTTARGET.
             values.Add("__EVENTTARGET", node.Attributes["href"].Value.Replace("javascript:__doPostBack(&#39;", "").Replace("&#39;,&#39;&#39;)", ""));
@@ -128,6 +132,15 @@ namespace SharePointOnlineCmdlets
             wc.Headers.Add(HttpRequestHeader.UserAgent, "Mozilla/5.0 (Windows NT 6.2; WOW64; rv:24.0) Gecko/20100101 Firefox/24.0");
             // send publish post back
             wc.UploadValues(managectaspxUrl, values);
+        }
+
+        /// <summary>
+        /// Quotes a CSV value that holds a comma, quote or line break and doubles its quotes, e.g.
+        /// a,"b" gives "a,""b""". Any other value is written as it is.
+        /// </summary>
+        public static string CsvValue(string value)
+        {
+            return value != null && value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + value.Replace("\"", "\"\"") + "\"" : value;
         }
     }
 }

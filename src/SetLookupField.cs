@@ -54,8 +54,10 @@ namespace SharePointOnlineCmdlets
 			FieldLookup lookup = new FieldLookup(ctx, lookupfield.Path);
 			lookup.LookupWebId = lookupweb.Id;
 			lookup.LookupList = lookuplist.Id.ToString();
-			lookup.LookupField = TargetField;
-			lookup.PrimaryFieldId = lookuptargetfield.Id.ToString();
+			// The field to show is named by its internal name; TargetField is its title.
+			lookup.LookupField = lookuptargetfield.InternalName;
+			// Empty, since this column is a primary lookup and not one that depends on another.
+			lookup.PrimaryFieldId = "";
 			// True pushes the change to lists that use this column.
 			lookup.UpdateAndPushChanges(true);
 

@@ -8,7 +8,7 @@ namespace SharePointOnlineCmdlets
     [Cmdlet(VerbsCommon.Set, "SPOStandardNavigation")]
     public class SetSPONavigationType : Cmdlet
     {
-        [Parameter]
+        [Parameter(Mandatory = true)]
         [ValidateNotNullOrEmpty]
         public Web Web { get; set; }
 

@@ -81,27 +81,30 @@ namespace SharePointOnlineCmdlets
             ctx.Load(ctx.Site, site => site.ServerRelativeUrl);
             ctx.ExecuteQuery();
 
-            // TrimStart function remove leading '/' to avoid duplication
-            ColorUrl = ctx.Site.ServerRelativeUrl.TrimEnd('/') + '/' + ColorUrl.TrimStart('/');
+            // TrimStart function remove leading '/' to avoid duplication. The joined paths are kept
+            // apart from the parameters, so each piped web starts again from the given paths.
+            string colorUrl = ctx.Site.ServerRelativeUrl.TrimEnd('/') + '/' + ColorUrl.TrimStart('/');
+            string fontUrl = FontUrl;
+            string backgroundUrl = BackgroundUrl;
 
             // Font and background are optional; null is passed through unchanged so ApplyTheme
             // receives no path for them. An empty string is not null and would become the bare
             // site root plus '/'.
             if (FontUrl != null)
             {
-                FontUrl = ctx.Site.ServerRelativeUrl.TrimEnd('/') + '/' + FontUrl.TrimStart('/');
+                fontUrl = ctx.Site.ServerRelativeUrl.TrimEnd('/') + '/' + FontUrl.TrimStart('/');
             }
 
             if (BackgroundUrl != null)
             {
-                BackgroundUrl = ctx.Site.ServerRelativeUrl.TrimEnd('/') + '/' + BackgroundUrl.TrimStart('/');
+                backgroundUrl = ctx.Site.ServerRelativeUrl.TrimEnd('/') + '/' + BackgroundUrl.TrimStart('/');
 
             }
 
             // Paths are joined as root without trailing '/' plus one '/' plus path without leading
             // '/', e.g. "/sites/a/" and "/_catalogs/x.spcolor" give
             // "/sites/a/_catalogs/x.spcolor".
-            Web.ApplyTheme(ColorUrl, FontUrl, BackgroundUrl, StoreRoot);
+            Web.ApplyTheme(colorUrl, fontUrl, backgroundUrl, StoreRoot);
             // ApplyTheme and Update are only queued; nothing reaches the server until ExecuteQuery
             // runs, and a server failure surfaces there as an exception.
             Web.Update();

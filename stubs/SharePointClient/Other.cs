@@ -42,7 +42,6 @@ namespace Microsoft.SharePoint.Client.Taxonomy
         public string Description { get { return Get<string>(); } }
         public bool IsAvailableForTagging { get { return Get<bool>(); } }
         public TermCollection Terms { get { return Child<TermCollection>(); } }
-        public TermCollection GetAllTerms() { return Method<TermCollection>("GetAllTerms"); }
     }
 
     public class TermSetCollection : ClientObjectCollection<TermSet>

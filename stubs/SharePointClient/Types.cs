@@ -160,6 +160,7 @@ namespace Microsoft.SharePoint.Client
     {
         public Field(ClientRuntimeContext context, ObjectPath objectPath) : base(context, objectPath) { }
         public Guid Id { get { return Get<Guid>(); } }
+        public string InternalName { get { return Get<string>(); } }
         public void UpdateAndPushChanges(bool pushChangesToLists) { Invoke(new object[] { pushChangesToLists }); }
     }
 
@@ -188,6 +189,7 @@ namespace Microsoft.SharePoint.Client
         public string ContentTag { get { return Get<string>(); } }
         public ListItem ListItemAllFields { get { return Child<ListItem>(); } }
         public void CheckOut() { Invoke(new object[0]); }
+        public void UndoCheckOut() { Invoke(new object[0]); }
         public void CheckIn(string comment, CheckinType checkInType) { Invoke(new object[] { comment, checkInType }); }
         public void Publish(string comment) { Invoke(new object[] { comment }); }
 

@@ -48,10 +48,6 @@ namespace SharePointOnline
                     return tenant.NewNode("TaxonomySession", null, false);
                 case "GetDefaultKeywordsTermStore":
                     return tenant.Root.C["TermStore"];
-                case "GetAllTerms":
-                    var terms = tenant.NewNode("Terms", null, true);
-                    terms.Items.AddRange(node.Descendants().Where(n => n.Name == "Terms" && n.Items == null));
-                    return terms;
                 case "WebNavigationSettings":
                     var settings = tenant.Child(Arg(a[0]), "NavigationSettings", false);
                     tenant.Child(settings, "GlobalNavigation", false).P["Source"] ??= "PortalProvider";
@@ -244,14 +240,18 @@ namespace SharePointOnline
                     node["CheckedOutBy"] = user;
                     return true;
                 case "CheckIn":
+                case "UndoCheckOut":
                     if (node["CheckOutType"] == "None" || !Tenant.Same(node["CheckedOutBy"], user))
                     {
                         throw new SpoException("The file \"" + node["ServerRelativeUrl"] + "\" is not checked out.");
                     }
                     node["CheckOutType"] = "None";
                     node.P.Remove("CheckedOutBy");
-                    node["CheckInComment"] = arg;
-                    node["CheckInType"] = a[1].ToString();
+                    if (name == "CheckIn")
+                    {
+                        node["CheckInComment"] = arg;
+                        node["CheckInType"] = a[1].ToString();
+                    }
                     return true;
                 case "Publish":
                     node["Level"] = "Published";

@@ -61,6 +61,10 @@ namespace SharePointOnlineCmdlets.Tests
             Assert.Contains("outside the bounds", Run("try { $ctx.Web | Import-SPOListItemsFromCSV -List Announcements -File '" + csv + "' } catch { $_ }; $ctx.ExecuteQuery()"));
             var items = Site(0)["RootWeb"]["Lists"][1]["Items"].AsArray();
             Assert.Equal("One:a\nb,Two:c", string.Join(",", items.Select(i => i["Title"] + ":" + i["Body"])));
+            // A piped subweb's own list takes the rows, though the context is the parent site's.
+            File.WriteAllText(csv, "Title\nP1");
+            Run("$ctx.Web | Get-SPOWeb -WebUrl projects | Import-SPOListItemsFromCSV -List 'Project Catalog' -File '" + csv + "'");
+            Assert.Equal("P1", (string)Site(0)["RootWeb"]["Webs"][0]["Lists"][0]["Items"][0]["Title"]);
         }
 
         [Fact]
@@ -74,6 +78,8 @@ namespace SharePointOnlineCmdlets.Tests
             Assert.Equal("Final", (string)file["ListItemAllFields"]["Status"]);
             Assert.Equal("Could not modify fields, list item is checked out by another user",
                 Fails("$ctx | Set-SPOListItemField -ItemServerRelativeUrl '/Shared Documents/Locked.docx' -FieldName Status -FieldValue Final"));
+            Assert.Contains("'Statu'", Fails("$ctx | Set-SPOListItemField -ItemServerRelativeUrl '/Shared Documents/Report.docx' -FieldName Statu -FieldValue Draft"));
+            Assert.Equal("None", (string)Site(0)["Files"][0]["CheckOutType"]);
         }
 
         [Fact]
@@ -95,13 +101,13 @@ namespace SharePointOnlineCmdlets.Tests
         [Fact]
         public void SetSPOLookupFieldPointsTheColumnAtTheList()
         {
-            Run("Set-SPOLookupField -Context $ctx -Web /projects -Field Project -List 'Project Catalog' -TargetField Title");
+            Run("Set-SPOLookupField -Context $ctx -Web /projects -Field Project -List 'Project Catalog' -TargetField 'Project Code'");
             var web = Site(0)["RootWeb"];
             var list = web["Webs"][0]["Lists"][0];
             foreach (var field in new[] { web["Fields"][0], web["Lists"][1]["Fields"][0] })
             {
-                Assert.Equal((string)web["Webs"][0]["Id"] + list["Id"] + "Title" + list["ContentTypes"][0]["Fields"][0]["Id"],
-                    (string)field["LookupWebId"] + field["LookupList"] + field["LookupField"] + field["PrimaryFieldId"]);
+                Assert.Equal((string)web["Webs"][0]["Id"] + list["Id"] + "ProjectCode|",
+                    (string)field["LookupWebId"] + field["LookupList"] + field["LookupField"] + "|" + field["PrimaryFieldId"]);
             }
             Assert.Contains("no elements", Fails("Set-SPOLookupField -Context $ctx -Web /nothere -Field Project -List 'Project Catalog' -TargetField Title"));
         }

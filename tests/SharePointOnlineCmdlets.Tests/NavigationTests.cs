@@ -33,10 +33,11 @@ namespace SharePointOnlineCmdlets.Tests
         [Fact]
         public void RemoveSPONavigationNodesByNameDeletesMatchesAtAnyDepth()
         {
-            Run("$ctx.Web | Get-SPONavigation | Remove-SPONavigationNodesByName -Name Archive; $ctx.Web | Get-SPONavigation -Current | Remove-SPONavigationNodesByName -Name Recent");
+            // Documents, the first node, is matched last, after the final load.
+            Run("$ctx.Web | Get-SPONavigation | Remove-SPONavigationNodesByName -Name Archive; $ctx.Web | Get-SPONavigation -Current | Remove-SPONavigationNodesByName -Name Documents");
             var nav = Site(0)["RootWeb"]["Navigation"];
             Assert.Equal("Home:,Projects:", string.Join(",", nav["TopNavigationBar"].AsArray().Select(n => n["Title"] + ":" + string.Join("", n["Children"].AsArray().Select(c => c["Title"])))));
-            Assert.Equal("Documents:Archive", string.Join(",", nav["QuickLaunch"].AsArray().Select(n => n["Title"] + ":" + n["Children"][0]["Title"])));
+            Assert.Equal("Recent", string.Join(",", nav["QuickLaunch"].AsArray().Select(n => n["Title"])));
         }
 
         [Fact]

@@ -46,6 +46,8 @@ namespace SharePointOnlineCmdlets.Tests
             Run("$ctx.Web | New-SPOPermissionLevel -Name Viewer -Description v -Permissions 'ViewListItems;OpenItems;Bogus'");
             Assert.Equal("Viewer:ViewListItems,OpenItems,EmptyMask", Site(0)["RoleDefinitions"].AsArray().Select(r => r["Name"] + ":" + string.Join(",", r["BasePermissions"].AsArray())).Last());
             Assert.Contains("already in use", Fails("$ctx.Web | New-SPOPermissionLevel -Name Viewer -Permissions Open"));
+            Run("$ctx.Web | New-SPOPermissionLevel -Name Nothing");
+            Assert.Empty(Site(0)["RoleDefinitions"].AsArray().Last()["BasePermissions"].AsArray());
         }
 
         [Fact]

@@ -59,7 +59,7 @@ namespace SharePointOnlineCmdlets.Tests
         {
             Run(Upload("a.wsp") + "$d.Site | Install-SPOSolution -Solution a.wsp | Out-Null");
             Assert.Equal("Activated Activate", Status());
-            Assert.Contains("Object reference", Fails(Dev + "$d.Site | Install-SPOSolution -Solution a.wsp"));
+            Assert.Contains("offers no Activate link", Fails(Dev + "$d.Site | Install-SPOSolution -Solution a.wsp"));
             Run(Dev + "$d.Site | Update-SPOSolution -Solution a.wsp | Out-Null");
             Assert.Equal("Activated Upgrade", Status());
             Run(Dev + "$d.Site | Uninstall-SPOSolution -Solution a.wsp | Out-Null");
@@ -86,6 +86,10 @@ namespace SharePointOnlineCmdlets.Tests
             Assert.Equal("/sites/apps/AppCatalog/t.app {" + package["Id"] + "},1", package["ServerRelativeUrl"] + " " + package["ContentTag"]);
             Run("$ctx.Web | Install-SPOApp -AppCatalogUrl /sites/apps -ClientId " + Client + " -AppPackage t.app");
             Assert.Equal(package["Id"] + " " + Client, Site(0)["RootWeb"]["Apps"][0]["AppId"] + " " + Site(0)["RootWeb"]["Apps"][0]["ClientId"]);
+            // A web below a site collection other than the root gets the app on its own page.
+            Run("$d = Get-SPOContext \"$url/sites/dev\" admin@contoso.onmicrosoft.com pass@word1; $d.Web | New-SPOWeb -Title Sub -Url sub -WebTemplate 'STS#0' | Out-Null; "
+                + "(Get-SPOContext \"$url/sites/dev/sub\" admin@contoso.onmicrosoft.com pass@word1).Web | Install-SPOApp -AppCatalogUrl /sites/apps -ClientId " + Client + " -AppPackage t.app");
+            Assert.Equal((string)package["Id"], (string)Site(1)["RootWeb"]["Webs"][0]["Apps"][0]["AppId"]);
             Assert.Contains("400", Fails("$ctx.Web | Install-SPOApp -AppCatalogUrl /sites/apps -ClientId 00000000-3d4f-4a5b-8c6d-7e8f9a0b1c2d -AppPackage t.app"));
             Assert.Contains("File Not Found", Fails("$ctx.Web | Install-SPOApp -AppCatalogUrl /sites/apps -ClientId " + Client + " -AppPackage none.app"));
         }

@@ -7,9 +7,8 @@ namespace SharePointOnlineCmdlets.Tests
     {
         const string Header = "Term Set Name,Term Set Description,LCID,Available for Tagging,Term Description,Level 1 Term,Level 2 Term,Level 3 Term,Level 4 Term,Level 5 Term,Level 6 Term,Level 7 Term\n";
         const string Departments = Header
-            + "Departments,Company departments,,True,Sales teams,Sales,,,,,,,\n,,,True,Northern region,Sales,North\n,,,False,,Sales,North,Nordics\n"
-            + "Departments,Company departments,,True,Northern region,North,,,,,,,\n,,,False,,North,Nordics\n"
-            + "Departments,Company departments,,True,,Nordics,,,,,,,\nDepartments,Company departments,,True,Human resources,HR,,,,,,,\n";
+            + "Departments,Company departments,,True,\"Sales teams, all regions\",Sales,,,,,,,\n,,,True,Northern region,Sales,North\n,,,False,,Sales,North,Nordics\n"
+            + "Departments,Company departments,,True,Human resources,HR,,,,,,,\n";
         readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
         [Fact]
@@ -49,6 +48,8 @@ namespace SharePointOnlineCmdlets.Tests
             Run("$ctx | Import-SPOSearchConfig -Path '" + folder + "/s.xml' -Scope spsite");
             Assert.Equal("<SearchConfigurationSettings />", (string)State()["SearchConfiguration"]["SPSite"]);
             Assert.Contains("could not be imported", Fails("$ctx | Import-SPOSearchConfig -Path '" + folder + "/bad.xml' -Scope SPWeb"));
+            Assert.Contains("Scope must be one of", Fails("$ctx | Import-SPOSearchConfig -Path '" + folder + "/s.xml' -Scope SPSit"));
+            Assert.Null(State()["SearchConfiguration"]["SPWeb"]);
         }
 
         [Fact]

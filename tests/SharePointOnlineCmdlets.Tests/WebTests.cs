@@ -38,7 +38,8 @@ namespace SharePointOnlineCmdlets.Tests
         [Fact]
         public void RemoveAllSPOWebsDeletesEveryChildOfTheRootWeb()
         {
-            Run("$ctx.Web | Get-SPOWeb -WebUrl projects | Get-SPOWeb -WebUrl archive | Remove-SPOWeb; $ctx.Web | New-SPOWeb -Title Team -Url team -WebTemplate 'STS#0' | Out-Null; Remove-AllSPOWebs -Context $ctx");
+            // Projects still has its Archive sub-site, which has to go first.
+            Run("$ctx.Web | New-SPOWeb -Title Team -Url team -WebTemplate 'STS#0' | Out-Null; Remove-AllSPOWebs -Context $ctx");
             Assert.Empty(Site(0)["RootWeb"]["Webs"].AsArray());
         }
 
@@ -73,6 +74,10 @@ namespace SharePointOnlineCmdlets.Tests
             Assert.Equal("/_catalogs/theme/15/palette001.spcolor /_catalogs/theme/15/fontscheme001.spfont /_catalogs/theme/15/image.jpg",
                 theme["ColorPaletteUrl"] + " " + theme["FontSchemeUrl"] + " " + theme["BackgroundImageUrl"]);
             Assert.Contains("File Not Found", Fails("$ctx.Web | Set-SPOTheme -ColorUrl /_catalogs/theme/15/none.spcolor"));
+            // Each piped web of a site below the root gets the same path, not the site's prefix twice.
+            Run("$d = Get-SPOContext \"$url/sites/dev\" dana@contoso.onmicrosoft.com pass@word2; [Microsoft.SharePoint.Client.File]::SaveBinaryDirect($d, '/sites/dev/_catalogs/theme/15/p.spcolor', [IO.MemoryStream]::new([byte[]](1)), $true); "
+                + "$d.Web, $d.Web | Set-SPOTheme -ColorUrl _catalogs/theme/15/p.spcolor | Out-Null");
+            Assert.Equal("/sites/dev/_catalogs/theme/15/p.spcolor", (string)Site(1)["RootWeb"]["Theme"]["ColorPaletteUrl"]);
         }
     }
 }
