@@ -21,9 +21,6 @@ namespace SharePointOnlineCmdlets
         
         protected override void ProcessRecord()
         {
-            Context.Load(Context.Site, i => i.ServerRelativeUrl);
-            Context.ExecuteQuery();
-
             // Scheme, host and port alone, whichever site or web the context was opened on.
             string hostUrl = new Uri(Context.Url).GetLeftPart(UriPartial.Authority);
 

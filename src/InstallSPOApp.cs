@@ -30,7 +30,6 @@ namespace SharePointOnlineCmdlets
         {
             Context = (ClientContext) Web.Context;
             Context.Load(Web, i => i.ServerRelativeUrl);
-            Context.Load(Context.Site, i => i.ServerRelativeUrl);
             Context.ExecuteQuery();
 
             // Scheme, host and port alone, whichever site or web the context was opened on.
