@@ -21,7 +21,7 @@ namespace SharePointOnlineCmdlets
         {
             // Twelve columns, which allows term paths up to seven levels deep. The LCID column is
             // always written empty.
-            string mShe = "Term Set Name,Term Set Description,LCID,Available for Tagging,Term Description,Level 1 Term,Level 2 Term,Level 3 Term,Level 4 Term,Level 5 Term,Level 6 Term,Level 7 Term";
+            string mHeader = "Term Set Name,Term Set Description,LCID,Available for Tagging,Term Description,Level 1 Term,Level 2 Term,Level 3 Term,Level 4 Term,Level 5 Term,Level 6 Term,Level 7 Term";
             ClientContext ctx = Context;
             Microsoft.SharePoint.Client.Taxonomy.TaxonomySession session = Microsoft.SharePoint.Client.Taxonomy.TaxonomySession.GetTaxonomySession(ctx);
             Microsoft.SharePoint.Client.Taxonomy.TermStore termStore = session.GetDefaultKeywordsTermStore();          
@@ -35,7 +35,7 @@ namespace SharePointOnlineCmdlets
                 ctx.ExecuteQuery();
                 foreach (Microsoft.SharePoint.Client.Taxonomy.TermSet termSet in group.TermSets)
                 {
-                    String mStr = mShe + "\n";
+                    String mStr = mHeader + "\n";
                     // Only the top-level terms; ExportTerm writes the levels below each one.
                     Microsoft.SharePoint.Client.Taxonomy.TermCollection termc = termSet.Terms;
                     ctx.Load(termc);
@@ -46,7 +46,7 @@ namespace SharePointOnlineCmdlets
                         // Each term row repeats the set's name, description and tagging flag, then
                         // puts the term name in Level 1 and leaves the other level columns empty. A
                         // value holding a comma, quote or line break is quoted.
-                        mStr += string.Format("{0},{1},,{2},{3},{4},,,,,,,", SPHelpers.CsvValue(termSet.Name), SPHelpers.CsvValue(termSet.Description), termSet.IsAvailableForTagging, SPHelpers.CsvValue(term.Description), SPHelpers.CsvValue(term.Name)) + "\n"; ;
+                        mStr += string.Format("{0},{1},,{2},{3},{4},,,,,,,", SPHelpers.CsvValue(termSet.Name), SPHelpers.CsvValue(termSet.Description), termSet.IsAvailableForTagging, SPHelpers.CsvValue(term.Description), SPHelpers.CsvValue(term.Name)) + "\n";
                         ctx.Load(term.Terms);
                         ctx.ExecuteQuery();
                         foreach (var subTerm in term.Terms)

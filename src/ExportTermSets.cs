@@ -27,7 +27,7 @@ namespace SharePointOnlineCmdlets
 
         protected override void ProcessRecord()
         {
-            string backup = "Term Set Name,Term Set Description,LCID,Available for Tagging,Term Description,Level 1 Term,Level 2 Term,Level 3 Term,Level 4 Term,Level 5 Term,Level 6 Term,Level 7 Term";
+            string header = "Term Set Name,Term Set Description,LCID,Available for Tagging,Term Description,Level 1 Term,Level 2 Term,Level 3 Term,Level 4 Term,Level 5 Term,Level 6 Term,Level 7 Term";
             ClientContext ctx = (ClientContext)Site.Context;
             TaxonomySession session = TaxonomySession.GetTaxonomySession(ctx);
             TermStore termStore = session.GetDefaultKeywordsTermStore();
@@ -47,7 +47,7 @@ namespace SharePointOnlineCmdlets
                 foreach (TermSet termSet in group.TermSets)
                 {
                     // Each file starts with the header row; one row follows per term.
-                    string topTerms = backup + "\n";
+                    string csv = header + "\n";
                     // Only the top-level terms; ExportTerm writes the levels below each one.
                     TermCollection terms = termSet.Terms;
                     ctx.Load(terms);
@@ -59,7 +59,7 @@ namespace SharePointOnlineCmdlets
                         // A top-level term gets a row with the set name, set description, an
                         // empty LCID, tagging flag, term description, and its name under Level 1.
                         // A value holding a comma, quote or line break is quoted.
-                        topTerms += String.Format("{0},{1},,{2},{3},{4},,,,,,,",
+                        csv += String.Format("{0},{1},,{2},{3},{4},,,,,,,",
                                                     SPHelpers.CsvValue(termSet.Name),
                                                     SPHelpers.CsvValue(termSet.Description),
                                                     termSet.IsAvailableForTagging,
@@ -73,7 +73,7 @@ namespace SharePointOnlineCmdlets
 
                         foreach (Term subTerm in term.Terms)
                         {
-                            ExportTerm(ref topTerms, subTerm, SPHelpers.CsvValue(term.Name), ref ctx);
+                            ExportTerm(ref csv, subTerm, SPHelpers.CsvValue(term.Name), ref ctx);
                         }
                     }
 
@@ -89,7 +89,7 @@ namespace SharePointOnlineCmdlets
 
                     if (!System.IO.Directory.Exists(groupDirectory))
                         System.IO.Directory.CreateDirectory(groupDirectory);
-                    System.IO.File.WriteAllText(filePath, topTerms);
+                    System.IO.File.WriteAllText(filePath, csv);
                 }
             }
             
