@@ -19,7 +19,7 @@ namespace SharePointOnlineCmdlets
 
         protected override void ProcessRecord()
         {
-            var ctx = ((ClientObject)Web).Context;
+            var ctx = Web.Context;
             var lists = Web.Lists;
             // The available content types are loaded up front so names can be matched locally
             // below.

@@ -39,7 +39,7 @@ namespace SharePointOnlineCmdlets
 
         protected override void ProcessRecord()
         {
-            var ctx = ((ClientObject)List).Context;
+            var ctx = List.Context;
             // Type is matched to a ViewType member name, case-sensitively, so "Html" means a
             // standard HTML view.
             Type = Type ?? "Html";

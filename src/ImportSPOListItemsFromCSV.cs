@@ -18,7 +18,7 @@ namespace SharePointOnlineCmdlets
 
         protected override void ProcessRecord()
         {
-            var ctx = (ClientContext)((ClientObject)Web).Context;
+            var ctx = (ClientContext)Web.Context;
             var list = Web.Lists.GetByTitle(List);
             ctx.Load(list);
             ctx.ExecuteQuery();

@@ -42,9 +42,8 @@ namespace SharePointOnlineCmdlets
                 // wrapped in one before the group is bound to it.
                 var roleDefinitions = new RoleDefinitionBindingCollection(Web.Context);
                 roleDefinitions.Add(roleDefinition);
-                var roleDef = roleDefinitions;
 
-                Web.RoleAssignments.Add(group, roleDef);
+                Web.RoleAssignments.Add(group, roleDefinitions);
                 Web.Context.ExecuteQuery();
             }
         }

@@ -47,8 +47,7 @@ namespace SharePointOnlineCmdlets
             // loaded and queried before this test.
             if (f.CheckOutType != CheckOutType.None)
             {
-                var ex = new Exception("Could not modify fields, list item is checked out by another user");
-                throw ex;
+                throw new Exception("Could not modify fields, list item is checked out by another user");
             }
             // The checkout is sent on its own round trip so it takes effect before the item's
             // fields are loaded and changed.

@@ -18,7 +18,7 @@ namespace SharePointOnlineCmdlets
 
         protected override void ProcessRecord()
         {
-            var ctx = ((ClientObject)List).Context;
+            var ctx = List.Context;
             View view;
             // A non-empty Id takes precedence over Title and must parse as a Guid, or Guid.Parse
             // throws.
